@@ -312,6 +312,9 @@ public class IAPManager : IStoreListener
 		Debug.Log("IAPManager -> OnInitialized: PASS");
 		m_StoreController = controller;
 		m_StoreExtensionProvider = extensions;
+
+		if (ProductListReceivedEvent != null)
+			ProductListReceivedEvent();
 	}
 
 	public void OnInitializeFailed(InitializationFailureReason error)

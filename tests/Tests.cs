@@ -58,12 +58,14 @@ public class Tests
 	}
 
 	[Fact]
-	public void CanPurchase_FalseUntilStoreAnswers_ThenTrueForRegisteredProductOnly()
+	public void StoreInitializes_RaisesProductListReceivedOnce_ThenCanPurchaseRegisteredProductOnly()
 	{
 		IAPManager iap = new IAPManager();
+		iap.ProductListReceivedEvent += () => heard.Add("product list");
 		Assert.False(iap.CanPurchase(IAPManager.ProductIds.LivesPack1));
 		GameObject.RunFrame();
 
+		Assert.Equal(new object[] { "product list" }, heard);
 		Assert.True(iap.CanPurchase(IAPManager.ProductIds.LivesPack1));
 		Assert.False(iap.CanPurchase(IAPManager.ProductIds.None));
 	}
